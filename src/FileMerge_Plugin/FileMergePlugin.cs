@@ -32,7 +32,15 @@ namespace FileMerge
                 fileMergeUi.Owner = ThisApplication.TopWindow;
                 fileMergeUi.GeometryView = CamBamUI.MainUI.ActiveView;
                 fileMergeUi.Show();
+                Color viewBackgroundColor = CamBamConfig.Defaults.ViewBackgroundColor;
                 CamBamConfig.Defaults.ViewBackgroundColor = Color.FromArgb(0, 0, 0);
+                fileMergeUi.FormClosed += delegate
+                {//give the colour back while it is still the black set here
+                    if (CamBamConfig.Defaults.ViewBackgroundColor == Color.FromArgb(0, 0, 0))
+                    {
+                        CamBamConfig.Defaults.ViewBackgroundColor = viewBackgroundColor;
+                    }
+                };
             
         }
 

@@ -82,7 +82,10 @@ namespace FileMerge
         {
          
             InitializeComponent();
-            FileMergeConfig.ReadConfigFile();
+            if (FileMergeConfig.Defaults == null)
+            {
+                FileMergeConfig.ReadConfigFile();
+            }
          
             mergeFiles = new List<string>();
             rbImport.Checked = true;
@@ -317,6 +320,7 @@ namespace FileMerge
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 mergeFiles = new List<string>(ofd.FileNames);
+                tbFiles.Text = "";
                 foreach (string file in mergeFiles)
                 {
                     tbFiles.Text += file + "; ";
@@ -344,6 +348,7 @@ namespace FileMerge
 
         private void btnMerge_Click(object sender, EventArgs e)
         {
+            currentFile = null;
             if (mode == Mode.Merge && libTemplateFile.Length>0)
             {//open template for merge to act as master
                 CamBamUI.MainUI.FileNew(true, false, true);
@@ -431,6 +436,8 @@ namespace FileMerge
         /// <param name="cbfiles">The cbfiles.</param>
         private void MergeFiles(List<string> cbfiles)
         {            
+            if (cbfiles.Count == 0)
+                return;
             string masterFile = cbfiles[0];
             cbfiles.RemoveAt(0);
             CamBamUI.MainUI.OpenFile(masterFile,true);

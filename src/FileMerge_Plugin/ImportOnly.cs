@@ -74,6 +74,8 @@ namespace FileMerge
         /// <param name="cbfiles">The cbfiles.</param>
         private void MergeFiles(List<string> cbfiles)
         {            
+            if (cbfiles.Count == 0)
+                return;
             string masterFile = cbfiles[0];
             cbfiles.RemoveAt(0);
             CamBamUI.MainUI.OpenFile(masterFile,true);

@@ -90,7 +90,9 @@ namespace FileMerge.Tests
             string first = Save("first.cb", new[] { Layer("A", 1) });
             string second = Save("second.cb", new[] { Layer("B", 1) });
             FileMergeUI window = OpenFileMerge();
+            Click(window, "btnMerge");
             Check(window, "rbMerge");
+            Click(window, "btnMerge");
             Choose(window, null, first, second);
             Click(window, "btnMerge");
 
@@ -139,6 +141,7 @@ namespace FileMerge.Tests
         {
             Assert.True(((RadioButton)OpenFileMerge().Controls["rbImport"]).Checked);
             FileMergeConfig.Defaults.DoMode = Mode.Merge;
+            Assert.True(((RadioButton)OpenFileMerge().Controls["rbMerge"]).Checked);
             ThisApplication.TopWindow.Close();
             Assert.True(File.Exists(Path.Combine(dir, "FileMerge.config")));
 
@@ -151,10 +154,14 @@ namespace FileMerge.Tests
         [Fact]
         public void DoneClosesAndTheWindowComesBackAsItWas()
         {
+            CamBamConfig.Defaults.ViewBackgroundColor = Color.White;
+            FileMergeUI first = OpenFileMerge();
             FileMergeUI window = OpenFileMerge();
+            Click(first, "btnDone");
             window.Bounds = new Rectangle(60, 50, 500, 320);
             Click(window, "btnDone");
             Assert.True(window.IsDisposed);
+            Assert.Equal(Color.White, CamBamConfig.Defaults.ViewBackgroundColor);
 
             Assert.Equal(new Rectangle(60, 50, 500, 320), OpenFileMerge().Bounds);
         }

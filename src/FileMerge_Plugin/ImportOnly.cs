@@ -56,9 +56,8 @@ namespace FileMerge
             List<string> cbTempFile = new List<string>();
             foreach (string f in cbFiles)
             {//open merge files  
-                string lType = "";
                 string[] nameParts = Path.GetFileNameWithoutExtension(f).Split('.');
-                lType = nameParts[nameParts.Length - 1];
+                string lType = nameParts[nameParts.Length - 1];
                 CamBamUI.MainUI.OpenFile(f, true);
                 string tempFile = Path.GetTempFileName();
                 tempFile = Path.GetFileNameWithoutExtension(tempFile);
@@ -102,13 +101,11 @@ namespace FileMerge
             List<string> docLayers = new List<string>();
             foreach (Layer layer in doc.Layers)
             {
-                Layer laydoc = layer;
-                docLayers.Add(laydoc.Name);
+                docLayers.Add(layer.Name);
             }
             //merge cb layers
-            foreach (Layer layer in cb.Layers)
+            foreach (Layer laycb in cb.Layers)
             {
-                Layer laycb = layer;
                 string lName = "";
                 string[] nameParts = cb.Filename.Split('.');
                 if (nameParts.Length > 1)
@@ -164,9 +161,8 @@ namespace FileMerge
         /// <param name="idmap">The idmap.</param>
         private void MergeMops(CADFile cb, CAMPart part, CAMPart newpart, Hashtable idmap)
         {
-            foreach (MachineOp mop in part.MachineOps)
+            foreach (MachineOp op in part.MachineOps)
             {//for each op - need to update the primitive ids though
-                MachineOp op = mop;
                 MachineOp newop = op.Clone();
                 if (op is MOPFromGeometry)
                 {

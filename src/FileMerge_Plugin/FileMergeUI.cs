@@ -481,7 +481,7 @@ namespace FileMerge
                 }
                 else
                 {//add new layer but give a unique id
-                    lay = (Layer)laycb.Clone();
+                    lay = laycb.Clone();
                     lay.Entities.Clear();   
                     lay.Parent = null;   //remove reference to original doc (cb file)
                     int layNumNoClash = 1;

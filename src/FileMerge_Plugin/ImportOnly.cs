@@ -113,7 +113,7 @@ namespace FileMerge
                     lName = nameParts[nameParts.Length - 2];
                 }
                 Layer lay;
-                    lay = (Layer)laycb.Clone();
+                    lay = laycb.Clone();
                     lay.Entities.Clear();   
                     lay.Parent = null;   //remove reference to original doc (cb file)
                     int layNumNoClash = 1;
